@@ -1,0 +1,18 @@
+using MeldaRix.Services;
+using Xunit;
+
+namespace MeldaRix.Services.Tests
+{
+    public class WrapperTests
+    {
+        [Fact]
+        public void CallBeforeSignInRecordsNonWasabiWithoutThrowing()
+        {
+            WasabiWrapper w = new WasabiWrapper();
+            w.ConfigureWasabi("acme");
+            Assert.Equal("ERROR", w.CreateFolderIfNecessary("/", "Docs"));
+            Assert.False(w.Success);
+            Assert.Equal("NON-WASABI", w.ErrorCode);
+        }
+    }
+}
