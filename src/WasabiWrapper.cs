@@ -1740,16 +1740,16 @@ namespace MeldaRix.Services
 			{
 				msg = sex.Message;
 				int codeStart = msg.IndexOf("***");
-				// This searches for "**" starting just after the opening marker, so it stops at
-				// the first two stars of the marker that ends the code.
-				int codeEnd = msg.IndexOf("**", codeStart+3);
-				int msgEnd = msg.IndexOf("***", codeEnd+2);
+				// The code ends at the next "***" after the opening marker, and the message runs
+				// from just after that marker to the closing one.
+				int codeEnd = msg.IndexOf("***", codeStart+3);
+				int msgEnd = msg.IndexOf("***", codeEnd+3);
 				// If the markers are found out of order, the message is not in the service's
 				// format, so the whole exception text is reported instead.
 				if (codeEnd > codeStart && msgEnd > codeEnd)
 				{
 					code = msg.Substring(codeStart+3, codeEnd-(codeStart+3));
-					msg = msg.Substring(codeEnd+2, msgEnd-(codeEnd+2));
+					msg = msg.Substring(codeEnd+3, msgEnd-(codeEnd+3));
 				}
 				else
 				{

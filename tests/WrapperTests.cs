@@ -14,5 +14,13 @@ namespace MeldaRix.Services.Tests
             Assert.False(w.Success);
             Assert.Equal("NON-WASABI", w.ErrorCode);
         }
+
+        [Fact]
+        public void CloneOfAnUnauthenticatedWrapperIsNull()
+        {
+            WasabiWrapper w = new WasabiWrapper();
+            Assert.Null(w.Clone());
+            Assert.Equal("WASABI", w.ErrorCode);
+        }
     }
 }
