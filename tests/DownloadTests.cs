@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using Xunit;
 
@@ -14,20 +13,13 @@ namespace MeldaRix.Services.Tests
                 return client.DownloadData(url);
         }
 
-        static string Upload(WasabiWrapper w, string folder, string name, int size, out byte[] bytes)
-        {
-            string id = w.SendFile(Service.LocalFile(size, out bytes), name, folder, "", "", false, false, false, "test", null);
-            Assert.True(w.Success, w.ErrorMessage);
-            return id;
-        }
-
         [Fact]
         public void DownloadUrlAndTokensGiveEachFilesBytes()
         {
             WasabiWrapper w = Service.SignIn();
             string folder = Service.NewFolder(w);
             byte[] a, b;
-            string idA = Upload(w, folder, "a", 100, out a), idB = Upload(w, folder, "b", 200, out b);
+            string idA = Service.Upload(w, folder, "a", 100, out a), idB = Service.Upload(w, folder, "b", 200, out b);
             Assert.Equal(a, Get(w.GetDownloadUrlSingleFile(idA)));
             string[] tokens = w.GetDownloadTokensMultipleFiles(new[] { idB, idA });
             Assert.Equal(b, Get(w.LI.StorageCenterUrl + "download.aspx?token=" + tokens[0]));
@@ -42,7 +34,7 @@ namespace MeldaRix.Services.Tests
             WasabiWrapper w = Service.SignIn();
             string folder = Service.NewFolder(w);
             byte[] bytes;
-            string id = Upload(w, folder, "m.bin", 300, out bytes);
+            string id = Service.Upload(w, folder, "m.bin", 300, out bytes);
 
             OpenFileInformation open = w.MagellanOpenItem(folder, true);
             Assert.True(open.IsFolder);
@@ -70,7 +62,7 @@ namespace MeldaRix.Services.Tests
         {
             WasabiWrapper w = Service.SignIn();
             byte[] bytes;
-            string id = Upload(w, Service.NewFolder(w), "l.bin", 10, out bytes);
+            string id = Service.Upload(w, Service.NewFolder(w), "l.bin", 10, out bytes);
             string ticket = w.MagellanOpenItem(id, true).DownloadLogInfo;
             Assert.True(w.MagellanLogDownload(ticket, true, 10, DateTime.Now, DateTime.Now, "127.0.0.1", "test", "done", ""));
             Assert.Contains(Service.StandIn.Records, r => r.StartsWith("MagellanLogDownload") && r.Contains(ticket));
@@ -83,7 +75,7 @@ namespace MeldaRix.Services.Tests
         {
             WasabiWrapper w = Service.SignIn("bob", "bob-pass");
             byte[] bytes;
-            string id = Upload(w, Service.NewFolder(w), "h.bin", 10, out bytes);
+            string id = Service.Upload(w, Service.NewFolder(w), "h.bin", 10, out bytes);
             Assert.Equal(0, w.UpdateHashes());
             bytes[0]++;
             File.WriteAllBytes(w.GetItemInfo(id).InternalFilePath, bytes);

@@ -12,7 +12,7 @@ namespace MeldaRix.Services.Tests
             string folder = Service.NewFolder(w);
             string other = w.CreateFolderIfNecessary(folder, "Other");
             byte[] bytes;
-            string id = w.SendFile(Service.LocalFile(50, out bytes), "a.txt", folder, "", "", false, false, false, "test", null);
+            string id = Service.Upload(w, folder, "a.txt", 50, out bytes);
             Assert.True(w.RenameFile(id, "b.txt"));
             string copy = w.CopySameFolder(id, "c.txt");
             Assert.Equal(new[] { "Other", "b.txt", "c.txt" }, w.GetDirectory(folder, false, false).Select(e => e.Name));

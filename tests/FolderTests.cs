@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Xunit;
 
@@ -30,8 +29,7 @@ namespace MeldaRix.Services.Tests
             w.CreateFolderIfNecessary(a, "A1");
             w.CreateFolderIfNecessary(top, "B");
             byte[] bytes;
-            string file = w.SendFile(Service.LocalFile(1000, out bytes), "f.txt", a, "", "", false, false, false, "test", null);
-            Assert.True(w.Success, w.ErrorMessage);
+            string file = Service.Upload(w, a, "f.txt", 1000, out bytes);
 
             Assert.Equal(new[] { "A", "B" }, w.GetDirectory(top, false, false).Select(e => e.Name));
             Assert.Equal(new[] { "A", "A1", "f.txt", "B" }, w.GetDirectoryEx(top, true, false).Select(e => e.Name));

@@ -41,6 +41,14 @@ namespace MeldaRix.Services.Tests
             return path;
         }
 
+        /// <summary>Uploads a new local file of random bytes with SendFile; gives the new file's ID.</summary>
+        public static string Upload(WasabiWrapper w, string folder, string name, int size, out byte[] bytes)
+        {
+            string id = w.SendFile(LocalFile(size, out bytes), name, folder, "", "", false, false, false, "test", null);
+            Assert.True(w.Success, w.ErrorMessage);
+            return id;
+        }
+
         public static string Md5(byte[] data)
         {
             using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())

@@ -37,7 +37,7 @@ namespace MeldaRix.Services.Tests
             WasabiWrapper w = Service.SignIn();
             string folder = Service.NewFolder(w);
             byte[] first, second;
-            string id = w.SendFile(Service.LocalFile(10, out first), "a.txt", folder, "", "", false, false, false, "test", null);
+            string id = Service.Upload(w, folder, "a.txt", 10, out first);
             string path = Service.LocalFile(20, out second);
             Assert.StartsWith("ERROR", w.SendFile(path, "a.txt", folder, "", "", false, false, false, "test", null));
             Assert.Equal("uploadfailure", w.ErrorCode);
