@@ -44,7 +44,13 @@ namespace MeldaRix.StandIn
         class Item { public string ID, Name, File = "", Hash = ""; public Item Parent; public Account Account; public User Creator; public bool IsFolder; public long Size, Ticks = DateTime.UtcNow.Ticks; }
         class Grant { public Item Folder; public DateTime? Expires; }
         class Share { public string ID; public User Creator; public List<Item> Items = new List<Item>(); }
-        class Upload { public string Name, Hash; public long Size; public SortedDictionary<int, byte[]> Chunks = new SortedDictionary<int, byte[]>(); }
+        class Upload
+        {
+            public string Name, Hash;
+            public long Size;
+            public SortedDictionary<int, byte[]> Chunks = new SortedDictionary<int, byte[]>();
+            public byte[] Joined() { return Chunks.Values.SelectMany(c => c).ToArray(); }
+        }
         class Fault : Exception { public string Code; public Fault(string code, string message) : base(message) { Code = code; } }
 
         public static void Main(string[] args)
@@ -170,6 +176,7 @@ namespace MeldaRix.StandIn
         {
             Func<string, string> S = name => (string)call.Element(Ns + name);
             Func<string, bool> B = name => (bool)call.Element(Ns + name);
+            Action<string, object> Out = (name, value) => outs.Add(new KeyValuePair<string, object>(name, value));
             switch (op)
             {
                 case "Authenticate":
@@ -185,8 +192,8 @@ namespace MeldaRix.StandIn
                     {
                         if (!u.IPs.Contains(S("usersIPAddress")))
                             throw new Fault("IPCHECKFAIL", "Sign-in from " + S("usersIPAddress") + " is not allowed");
-                        outs.Add(new KeyValuePair<string, object>("loggedInUserID", u.ID));
-                        outs.Add(new KeyValuePair<string, object>("loggedInAccountID", u.Account.ID));
+                        Out("loggedInUserID", u.ID);
+                        Out("loggedInAccountID", u.Account.ID);
                     }
                     return new LoginInformation { AuthenticationID = NewSession(u), PlanFeatures = u.Account.Features,
                         UserEmailAddress = u.Email, UserNameFirst = u.First, UserNameLast = u.Last,
@@ -197,12 +204,12 @@ namespace MeldaRix.StandIn
                     return users.Where(u => string.Equals(u.Email, S("email"), StringComparison.OrdinalIgnoreCase) && (u.Employee || !B("employeesOnly")))
                         .Select(u => new AccountInfo { AccountID = u.Account.ID, CompanyName = u.Account.Company, Subdomain = u.Account.Subdomain }).ToArray();
                 case "GetStorageCenterUrlAndAuthID":
-                    outs.Add(new KeyValuePair<string, object>("authID", NewSession(null)));
+                    Out("authID", NewSession(null));
                     return StorageUrl;
                 case "GetUploadEncParamsAnon":
                 {
                     string parameters = NewGrant(Find(null, S("parentIDorPath"), true), null);
-                    outs.Add(new KeyValuePair<string, object>("authID", NewSession(null)));
+                    Out("authID", NewSession(null));
                     return parameters;
                 }
                 case "ReportError":
@@ -291,7 +298,7 @@ namespace MeldaRix.StandIn
                 case "GetUploadEncParamsWithExpirationAndSCUrl":
                 {
                     XElement expiration = call.Element(Ns + "expirationDate");
-                    outs.Add(new KeyValuePair<string, object>("url", StorageUrl));
+                    Out("url", StorageUrl);
                     return NewGrant(Find(account, S("parentIDorPath"), true), expiration == null ? (DateTime?)null : (DateTime)expiration);
                 }
                 case "GetDownloadUrlSingleFile":
@@ -319,9 +326,9 @@ namespace MeldaRix.StandIn
                         }
                     }
                     if (op != "MagellanOpenItem")
-                        outs.Add(new KeyValuePair<string, object>("retryAfter", user.Permissions));
+                        Out("retryAfter", user.Permissions);
                     if (op == "MagellanOpenItem3")
-                        outs.Add(new KeyValuePair<string, object>("prepStorageCenterUrl", StorageUrl));
+                        Out("prepStorageCenterUrl", StorageUrl);
                     return open;
                 }
                 case "MagellanLogDownload":
@@ -401,7 +408,7 @@ namespace MeldaRix.StandIn
                 if (!uploads.TryGetValue(query["uploadid"] ?? "", out upload))
                     throw new Fault("NOUPLOAD", "Unknown upload ID");
                 if (page == "upload-resumable-3.aspx")
-                    return Store(session, query, upload.Name, upload.Chunks.Values.SelectMany(c => c).ToArray(), upload.Size, upload.Hash);
+                    return Store(session, query, upload.Name, upload.Joined(), upload.Size, upload.Hash);
                 if (Md5(body) != query["hash"])
                     throw new Fault("BADHASH", "The chunk does not match its hash");
                 if (page == "upload-resumable-2.aspx")
@@ -410,7 +417,7 @@ namespace MeldaRix.StandIn
                 {
                     upload.Chunks[upload.Chunks.Count] = body;
                     if (query["finish"] == "true")
-                        return Store(session, query, upload.Name, upload.Chunks.Values.SelectMany(c => c).ToArray(),
+                        return Store(session, query, upload.Name, upload.Joined(),
                             long.Parse(query["filesize"]), query["filehash"]);
                 }
                 else
