@@ -43,6 +43,7 @@ namespace MeldaRix.Services
 		private string myUsername;
 		private string myPassword;
 		private string mySubdomain;
+		private string myTld = "meldarix.com";
 		private string knownIP = "";
 
 		public WasabiWrapper() 
@@ -66,6 +67,7 @@ namespace MeldaRix.Services
                 myUsername = username;
                 myPassword = password;
                 mySubdomain = subdomain;
+                myTld = tld;
                 Authenticate(applicationCode, applicationAuthString, username, password);
                 if (Success)
                     Authenticated = true;
@@ -157,7 +159,7 @@ namespace MeldaRix.Services
                                          out uid, out acct);
             }
             
-            return new WasabiWrapper(myAppCode, myAuthString, myUsername, myPassword, mySubdomain);
+            return new WasabiWrapper(myAppCode, myAuthString, myUsername, myPassword, mySubdomain, _wasabiTimeoutMs, myTld);
         }
 
 		
@@ -1057,7 +1059,9 @@ namespace MeldaRix.Services
 			{
 				// The stored application code from the constructor is sent. It is empty if the
 				// parameterless constructor was used.
-				return wasabi.AppReport(LI.AuthenticationID, myAppCode, version);
+				bool reported = wasabi.AppReport(LI.AuthenticationID, myAppCode, version);
+				_SetSucessValues();
+				return reported;
 			}
 			catch (SoapException sex)
 			{
