@@ -1111,9 +1111,13 @@ namespace MeldaRix.Services
 		{
 			string authID;
 			// This fetches the Storage Center URL and an authID without needing LI, so no
-			// Authenticate call has to come first. If it fails, both values are "ERROR" and the
-			// upload requests below are built from them.
+			// Authenticate call has to come first. If it fails, its error is kept and nothing is
+			// uploaded.
 			string SCUrl = GetStorageCenterUrlAndAuthID(out authID);
+			if (!Success)
+			{
+				return "ERROR";
+			}
 			FileInfo file = new FileInfo(localFilepath);
 			if (!file.Exists)
 			{
@@ -1166,7 +1170,15 @@ namespace MeldaRix.Services
 				return "ERROR - opening file";
 			}
 			// Otherwise, reserve the uploadID
-			string uploadID = PrepStreaming(remoteFilename, SCUrl, appUrl, authID, tool, parentID, encParams, file.Length);
+			string uploadID;
+			try
+			{
+				uploadID = PrepStreaming(remoteFilename, SCUrl, appUrl, authID, tool, parentID, encParams, file.Length);
+			}
+			catch (Exception ex)
+			{
+				uploadID = "ERROR - "+ex.Message;
+			}
 			// The case-insensitive check also catches replies such as "Error: ..." from the upload
 			// pages.
 			if (!uploadID.ToUpper().StartsWith("ERROR"))
@@ -1243,8 +1255,9 @@ namespace MeldaRix.Services
 						{
 							// The final chunk carries the whole-file hash, parentID and encParams,
 							// which the middle chunks send empty. The final reply is only retried
-							// while it starts with ERROR or REJECTED. Any other text, including an
-							// empty reply, is returned to the caller as the result.
+							// while it starts with ERROR or REJECTED, and a request that throws
+							// counts as an ERROR reply. Any other text, including an empty reply,
+							// is returned to the caller as the result.
 							int tries = 4;
 							SCsays="";
 							// HashFinal must be called only once, after the last HashCore. That is
@@ -1264,7 +1277,10 @@ namespace MeldaRix.Services
 										// these values
 										parentID, overwrite, encParams, sh);
 								}
-								catch{}
+								catch (Exception ex)
+								{
+									SCsays = "ERROR - "+ex.Message;
+								}
 								--tries;
 							}while(tries > 0 && (SCsays.ToUpper().StartsWith("ERROR") || SCsays.ToUpper().StartsWith("REJECTED")));
 							if (SCsays.ToUpper().StartsWith("ERROR") ||
@@ -1320,7 +1336,15 @@ namespace MeldaRix.Services
 			}
 			// Get the MD5 hash, only necessary for resumables that go through the LB
 			string fileHash = MD5.GetStringFromFile(file.FullName);
-			string uploadID = GetUploadID(remoteFilename, batchID, fileHash, file.Length, SCUrl, authID, appUrl, tool);
+			string uploadID;
+			try
+			{
+				uploadID = GetUploadID(remoteFilename, batchID, fileHash, file.Length, SCUrl, authID, appUrl, tool);
+			}
+			catch (Exception ex)
+			{
+				uploadID = "ERROR - "+ex.Message;
+			}
 			if (!uploadID.ToUpper().StartsWith("ERROR"))
 			{
 				// Read chunks and send them
@@ -1401,7 +1425,15 @@ namespace MeldaRix.Services
 					"&uploadtool="+tool+
 					"&encparams="+encParams;
 
-				string answer = Get(url);
+				string answer;
+				try
+				{
+					answer = Get(url);
+				}
+				catch (Exception ex)
+				{
+					answer = "ERROR - "+ex.Message;
+				}
 
 				if (!answer.ToUpper().StartsWith("ERROR"))
 				{
@@ -1580,7 +1612,15 @@ namespace MeldaRix.Services
 				"&pid="+parentID+
 				"&overwrite="+overwrite.ToString().ToLower()+
 				"&encparams="+encParams;
-			string answer = Send(url, "application/octet-stream", chunk, sh);
+			string answer;
+			try
+			{
+				answer = Send(url, "application/octet-stream", chunk, sh);
+			}
+			catch (Exception ex)
+			{
+				answer = "ERROR - "+ex.Message;
+			}
 
 			if (!answer.ToUpper().StartsWith("ERROR"))
 			{

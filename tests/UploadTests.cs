@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using MeldaRix.Services.WasabiWS;
 using Xunit;
 
 namespace MeldaRix.Services.Tests
@@ -29,6 +34,50 @@ namespace MeldaRix.Services.Tests
                 AssertStored(w, id, bytes);
                 Assert.Equal(size, done);
             }
+        }
+
+        [Fact]
+        public void SendFileReportsAFinalChunkLostOnTheNetwork()
+        {
+            // A Storage Center that takes the upload ID and the middle chunks, and fails the final one.
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            HttpListener storage = new HttpListener();
+            storage.Prefixes.Add(url);
+            storage.Start();
+            new Thread(() =>
+            {
+                for (HttpListenerContext ctx = storage.GetContext(); ; ctx = storage.GetContext())
+                {
+                    ctx.Request.InputStream.CopyTo(Stream.Null);
+                    ctx.Response.StatusCode = ctx.Request.QueryString["finish"] == "true" ? 500 : 200;
+                    ctx.Response.Close(Encoding.ASCII.GetBytes("true"), false);
+                }
+            }) { IsBackground = true }.Start();
+            WasabiWrapper w = Service.Connect();
+            w.LI = new LoginInformation { StorageCenterUrl = url, AuthenticationID = "a" };
+            byte[] bytes;
+            Assert.StartsWith("ERROR", w.SendFile(Service.LocalFile(7 * 1024 * 1024, out bytes), "lost", "/", "", "", false, false, false, "test", null));
+            Assert.Equal("uploadfailure", w.ErrorCode);
+        }
+
+        [Fact]
+        public void UploadsToAnUnreachableStorageCenterRecordTheFailure()
+        {
+            WasabiWrapper w = Service.SignIn();
+            string folder = Service.NewFolder(w);
+            w.LI.StorageCenterUrl = Service.StandIn.Url + "nowhere/";
+            byte[] bytes;
+            string path = Service.LocalFile(4 * 1024 * 1024, out bytes);
+            Assert.Equal("ERROR", w.SendFile(path, "s", folder, "", "", false, false, false, "test", null));
+            Assert.Equal("nouploadid", w.ErrorCode);
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+            Assert.Equal("ERROR", w.SendFileJava(path, "r", folder, "", "", false, false, false, "test", null));
+            Assert.Equal("nouploadid", w.ErrorCode);
+            Assert.StartsWith("ERROR", w.SendFile(Service.LocalFile(10, out bytes), "c", folder, "", "", false, false, false, "test", null));
+            Assert.Equal("uploadfailure", w.ErrorCode);
         }
 
         [Fact]
@@ -92,6 +141,9 @@ namespace MeldaRix.Services.Tests
             byte[] refused;
             w.SendFileAnon(Service.LocalFile(10, out refused), "none", folder, "", "", false, false, false, "test", "", null);
             Assert.False(w.Success);
+            w.wasabi.Url = Service.StandIn.Url + "nowhere.asmx";
+            Assert.Equal("ERROR", w.SendFileAnon(Service.LocalFile(10, out refused), "none", folder, "", encParams, false, false, false, "test", "", null));
+            Assert.Equal("NON-WASABI", w.ErrorCode);
         }
     }
 }
