@@ -25,9 +25,9 @@ namespace MeldaRix.Services
                 return null;
             List<AccountInfo> list = new List<AccountInfo>();
 
-            foreach (MeldaRix.Services.WasabiWS.AccountInfo de in input)
+            foreach (MeldaRix.Services.WasabiWS.AccountInfo ai in input)
             {
-                list.Add(new AccountInfo(de));
+                list.Add(new AccountInfo(ai));
             }
             return list.ToArray();
         }

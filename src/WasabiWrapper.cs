@@ -495,9 +495,9 @@ namespace MeldaRix.Services
 		{
 			try
 			{
-				int itemIds = wasabi.UpdateHashes(LI.AuthenticationID);
+				int updatedCount = wasabi.UpdateHashes(LI.AuthenticationID);
 				_SetSucessValues();
-				return itemIds;
+				return updatedCount;
 			}
 			catch (SoapException sex)
 			{
@@ -1479,8 +1479,7 @@ namespace MeldaRix.Services
 				"&filesize="+fileLength.ToString()+
 				"&tool="+tool;
 			
-			string answer = Get(url);
-			return answer;
+			return Get(url);
 		}
 
 		/// <summary>
@@ -1521,8 +1520,7 @@ namespace MeldaRix.Services
 				"&encparams="+encParams+
 				"&filesize="+fileLength+
 				"";
-			string result = Get(url);
-			return result;
+			return Get(url);
 		}
 
 		private string StreamChunk(string uploadID, byte [] chunk,
@@ -1647,8 +1645,7 @@ namespace MeldaRix.Services
 				(System.Net.HttpWebRequest)WebRequest.Create(url);
 			req.Credentials = CredentialCache.DefaultCredentials;
 			req.Timeout = HttpTimeoutMs;
-			System.Net.HttpWebResponse response =
-				(System.Net.HttpWebResponse)req.GetResponse();
+			WebResponse response = req.GetResponse();
 			System.IO.StreamReader sr =
 				new System.IO.StreamReader(response.GetResponseStream());
 			string result = sr.ReadToEnd();
@@ -1695,8 +1692,7 @@ namespace MeldaRix.Services
 			}while(byteCountToWrite > 0);
 			requestStream.Close();
 
-			System.Net.HttpWebResponse response =
-				(System.Net.HttpWebResponse)req.GetResponse();
+			WebResponse response = req.GetResponse();
 			System.IO.StreamReader sr =
 				new System.IO.StreamReader(response.GetResponseStream());
 			string result = sr.ReadToEnd();
