@@ -1170,15 +1170,7 @@ namespace MeldaRix.Services
 				return "ERROR - opening file";
 			}
 			// Otherwise, reserve the uploadID
-			string uploadID;
-			try
-			{
-				uploadID = PrepStreaming(remoteFilename, SCUrl, appUrl, authID, tool, parentID, encParams, file.Length);
-			}
-			catch (Exception ex)
-			{
-				uploadID = "ERROR - "+ex.Message;
-			}
+			string uploadID = PrepStreaming(remoteFilename, SCUrl, appUrl, authID, tool, parentID, encParams, file.Length);
 			// The case-insensitive check also catches replies such as "Error: ..." from the upload
 			// pages.
 			if (!uploadID.ToUpper().StartsWith("ERROR"))
@@ -1277,10 +1269,7 @@ namespace MeldaRix.Services
 										// these values
 										parentID, overwrite, encParams, sh);
 								}
-								catch (Exception ex)
-								{
-									SCsays = "ERROR - "+ex.Message;
-								}
+								catch{}
 								--tries;
 							}while(tries > 0 && (SCsays.ToUpper().StartsWith("ERROR") || SCsays.ToUpper().StartsWith("REJECTED")));
 							if (SCsays.ToUpper().StartsWith("ERROR") ||
@@ -1336,15 +1325,7 @@ namespace MeldaRix.Services
 			}
 			// Get the MD5 hash, only necessary for resumables that go through the LB
 			string fileHash = MD5.GetStringFromFile(file.FullName);
-			string uploadID;
-			try
-			{
-				uploadID = GetUploadID(remoteFilename, batchID, fileHash, file.Length, SCUrl, authID, appUrl, tool);
-			}
-			catch (Exception ex)
-			{
-				uploadID = "ERROR - "+ex.Message;
-			}
+			string uploadID = GetUploadID(remoteFilename, batchID, fileHash, file.Length, SCUrl, authID, appUrl, tool);
 			if (!uploadID.ToUpper().StartsWith("ERROR"))
 			{
 				// Read chunks and send them
@@ -1425,15 +1406,7 @@ namespace MeldaRix.Services
 					"&uploadtool="+tool+
 					"&encparams="+encParams;
 
-				string answer;
-				try
-				{
-					answer = Get(url);
-				}
-				catch (Exception ex)
-				{
-					answer = "ERROR - "+ex.Message;
-				}
+				string answer = Get(url);
 
 				if (!answer.ToUpper().StartsWith("ERROR"))
 				{
@@ -1610,15 +1583,7 @@ namespace MeldaRix.Services
 				"&pid="+parentID+
 				"&overwrite="+overwrite.ToString().ToLower()+
 				"&encparams="+encParams;
-			string answer;
-			try
-			{
-				answer = Send(url, "application/octet-stream", chunk, sh);
-			}
-			catch (Exception ex)
-			{
-				answer = "ERROR - "+ex.Message;
-			}
+			string answer = Send(url, "application/octet-stream", chunk, sh);
 
 			if (!answer.ToUpper().StartsWith("ERROR"))
 			{
@@ -1638,66 +1603,80 @@ namespace MeldaRix.Services
 		/// <summary>A general method that performs an "HTTP Get" operation
 		/// to the passed address; we use it in SendFile internally.</summary>
 		/// <param name="url">A complete URL that you want to get</param>
-		/// <returns></returns>
+		/// <returns>The reply, or "ERROR - " and the message when the request fails</returns>
 		private static string Get(string url)
 		{
-			System.Net.HttpWebRequest req = 
-				(System.Net.HttpWebRequest)WebRequest.Create(url);
-			req.Credentials = CredentialCache.DefaultCredentials;
-			req.Timeout = HttpTimeoutMs;
-			WebResponse response = req.GetResponse();
-			System.IO.StreamReader sr =
-				new System.IO.StreamReader(response.GetResponseStream());
-			string result = sr.ReadToEnd();
-			response.Close();
-			return result;
+			try
+			{
+				System.Net.HttpWebRequest req = 
+					(System.Net.HttpWebRequest)WebRequest.Create(url);
+				req.Credentials = CredentialCache.DefaultCredentials;
+				req.Timeout = HttpTimeoutMs;
+				WebResponse response = req.GetResponse();
+				System.IO.StreamReader sr =
+					new System.IO.StreamReader(response.GetResponseStream());
+				string result = sr.ReadToEnd();
+				response.Close();
+				return result;
+			}
+			catch (Exception ex)
+			{
+				return "ERROR - "+ex.Message;
+			}
 		}
 	
 		/// <summary>A general method that performs an "HTTP POST" operation
 		/// to the passed address; we use it in SendFile internally.</summary>
 		/// <param name="url">A complete URL that you want to post to</param>
-		/// <returns></returns>
+		/// <returns>The reply, or "ERROR - " and the message when the request fails</returns>
 		private static string Send(string url, string contenttype, byte [] postBytes, StatusHolder status = null)
 		{
-			System.Net.HttpWebRequest req =
-				(System.Net.HttpWebRequest)WebRequest.Create(url);
-			req.Timeout = HttpTimeoutMs;
-			req.Method = "POST";
-			req.ContentType = contenttype;
-			// ContentLength is set before GetRequestStream, as HttpWebRequest requires when a
-			// buffered length is used.
-			req.ContentLength = postBytes.Length;
-			req.Credentials = CredentialCache.DefaultCredentials;
-
-			System.IO.Stream requestStream = req.GetRequestStream();
-			// The body is written in 48 KiB blocks so progress can be reported during one large
-			// POST. A 3 MiB chunk takes 64 writes and 64 callbacks. The do-while means even an
-			// empty body goes through the loop once, writing zero bytes.
-			int writeSize = 48*1024;
-			int byteCountToWrite = postBytes.Length;
-			int offset = 0;
-			do
+			try
 			{
-				if (writeSize > byteCountToWrite)
-				{
-					writeSize = byteCountToWrite;
-				}
-				requestStream.Write(postBytes, offset, writeSize);
-				byteCountToWrite -= writeSize;
-				offset += writeSize;
-				if (status != null)
-				{
-					status.Increment(writeSize);
-				}
-			}while(byteCountToWrite > 0);
-			requestStream.Close();
+				System.Net.HttpWebRequest req =
+					(System.Net.HttpWebRequest)WebRequest.Create(url);
+				req.Timeout = HttpTimeoutMs;
+				req.Method = "POST";
+				req.ContentType = contenttype;
+				// ContentLength is set before GetRequestStream, as HttpWebRequest requires when a
+				// buffered length is used.
+				req.ContentLength = postBytes.Length;
+				req.Credentials = CredentialCache.DefaultCredentials;
 
-			WebResponse response = req.GetResponse();
-			System.IO.StreamReader sr =
-				new System.IO.StreamReader(response.GetResponseStream());
-			string result = sr.ReadToEnd();
-			response.Close();
-			return result;
+				System.IO.Stream requestStream = req.GetRequestStream();
+				// The body is written in 48 KiB blocks so progress can be reported during one large
+				// POST. A 3 MiB chunk takes 64 writes and 64 callbacks. The do-while means even an
+				// empty body goes through the loop once, writing zero bytes.
+				int writeSize = 48*1024;
+				int byteCountToWrite = postBytes.Length;
+				int offset = 0;
+				do
+				{
+					if (writeSize > byteCountToWrite)
+					{
+						writeSize = byteCountToWrite;
+					}
+					requestStream.Write(postBytes, offset, writeSize);
+					byteCountToWrite -= writeSize;
+					offset += writeSize;
+					if (status != null)
+					{
+						status.Increment(writeSize);
+					}
+				}while(byteCountToWrite > 0);
+				requestStream.Close();
+
+				WebResponse response = req.GetResponse();
+				System.IO.StreamReader sr =
+					new System.IO.StreamReader(response.GetResponseStream());
+				string result = sr.ReadToEnd();
+				response.Close();
+				return result;
+			}
+			catch (Exception ex)
+			{
+				return "ERROR - "+ex.Message;
+			}
 		}
 		
 		public int WasabiTimeoutMs
